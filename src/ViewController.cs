@@ -84,7 +84,7 @@ namespace MelnoDor
         List<string> m_FileListArray = new List<string>();
         List<string> m_arrServerList = new List<string>();
 
-        private string _getServerInfo = string.Empty;
+        internal string _getServerInfo = string.Empty;
         private string m_rPathBasic = string.Empty;
         private string m_rPathLast = string.Empty;
         private string m_rDownExitCheck = string.Empty;
@@ -125,11 +125,9 @@ namespace MelnoDor
         private static extern int stopDownload();
 
         [DllImport("libmgrid.dylib", CallingConvention = CallingConvention.Cdecl)]
-        [return: MarshalAs(UnmanagedType.LPStr)]
         private static extern IntPtr startDownload(IntPtr json);
 
         [DllImport("libmgrid.dylib", CallingConvention = CallingConvention.Cdecl)]
-        [return: MarshalAs(UnmanagedType.LPStr)]
         private static extern IntPtr getDownInfo();
 
         uint m_rDownAddItemPath;
@@ -839,7 +837,7 @@ namespace MelnoDor
                                 dialog.DialogAccepted += (s, e) =>
                                 {
                                     DismissController(dialog);
-                                    Process.GetCurrentProcess().CloseMainWindow();
+                                    NSApplication.SharedApplication.Terminate(this);
                                 };
                                 break;
                             case 2:
@@ -857,7 +855,7 @@ namespace MelnoDor
                                 dialog.DialogAccepted += (s, e) =>
                                 {
                                     DismissViewController(dialog);
-                                    Process.GetCurrentProcess().CloseMainWindow();
+                                    NSApplication.SharedApplication.Terminate(this);
                                 };
                                 break;
                             case 3:
@@ -882,7 +880,7 @@ namespace MelnoDor
                                 dialog.DialogYesAccepted += (s, e) =>
                                 {
                                     DismissViewController(dialog);
-                                    Process.GetCurrentProcess().CloseMainWindow();
+                                    NSApplication.SharedApplication.Terminate(this);
                                 };
                                 dialog.DialogNoAccepted += (s, e) =>
                                 {
@@ -891,7 +889,7 @@ namespace MelnoDor
                                 dialog.DialogAccepted += (s, e) =>
                                 {
                                     DismissViewController(dialog);
-                                    Process.GetCurrentProcess().CloseMainWindow();
+                                    NSApplication.SharedApplication.Terminate(this);
                                 };
                                 break;
                             case 11:
@@ -901,7 +899,7 @@ namespace MelnoDor
                                 dialog.DialogAccepted += (s, e) =>
                                 {
                                     DismissViewController(dialog);
-                                    Process.GetCurrentProcess().CloseMainWindow();
+                                    NSApplication.SharedApplication.Terminate(this);
                                 };
                                 dialog.DialogNoAccepted += (s, e) =>
                                 {
@@ -910,7 +908,7 @@ namespace MelnoDor
                                 dialog.DialogAccepted += (s, e) =>
                                 {
                                     DismissViewController(dialog);
-                                    Process.GetCurrentProcess().CloseMainWindow();
+                                    NSApplication.SharedApplication.Terminate(this);
                                 };
                                 dialog.Presentor = this;
                                 break;
@@ -921,7 +919,7 @@ namespace MelnoDor
                                 dialog.DialogYesAccepted += (s, e) =>
                                 {
                                     DismissViewController(dialog);
-                                    Process.GetCurrentProcess().CloseMainWindow();
+                                    NSApplication.SharedApplication.Terminate(this);
                                 };
                                 dialog.DialogNoAccepted += (s, e) =>
                                 {
@@ -930,7 +928,7 @@ namespace MelnoDor
                                 dialog.DialogAccepted += (s, e) =>
                                 {
                                     DismissViewController(dialog);
-                                    Process.GetCurrentProcess().CloseMainWindow();
+                                    NSApplication.SharedApplication.Terminate(this);
                                 };
                                 dialog.Presentor = this;
                                 break;
@@ -941,7 +939,7 @@ namespace MelnoDor
                                 dialog.DialogYesAccepted += (s, e) =>
                                 {
                                     DismissViewController(dialog);
-                                    Process.GetCurrentProcess().CloseMainWindow();
+                                    NSApplication.SharedApplication.Terminate(this);
                                 };
                                 dialog.DialogNoAccepted += (s, e) =>
                                 {
@@ -950,7 +948,7 @@ namespace MelnoDor
                                 dialog.DialogAccepted += (s, e) =>
                                 {
                                     DismissViewController(dialog);
-                                    Process.GetCurrentProcess().CloseMainWindow();
+                                    NSApplication.SharedApplication.Terminate(this);
                                 };
                                 dialog.Presentor = this;
                                 break;
@@ -962,7 +960,7 @@ namespace MelnoDor
                                 dialog.DialogYesAccepted += (s, e) =>
                                 {
                                     DismissViewController(dialog);
-                                    Process.GetCurrentProcess().CloseMainWindow();
+                                    NSApplication.SharedApplication.Terminate(this);
                                 };
                                 dialog.DialogNoAccepted += (s, e) =>
                                 {
@@ -971,7 +969,7 @@ namespace MelnoDor
                                 dialog.DialogAccepted += (s, e) =>
                                 {
                                     DismissViewController(dialog);
-                                    Process.GetCurrentProcess().CloseMainWindow();
+                                    NSApplication.SharedApplication.Terminate(this);
                                 };
                                 dialog.Presentor = this;
                                 break;
@@ -981,7 +979,7 @@ namespace MelnoDor
                                 dialog.DialogYesAccepted += (s, e) =>
                                 {
                                     DismissViewController(dialog);
-                                    Process.GetCurrentProcess().CloseMainWindow();
+                                    NSApplication.SharedApplication.Terminate(this);
                                 };
                                 dialog.DialogNoAccepted += (s, e) =>
                                 {
@@ -990,7 +988,7 @@ namespace MelnoDor
                                 dialog.DialogAccepted += (s, e) =>
                                 {
                                     DismissViewController(dialog);
-                                    Process.GetCurrentProcess().CloseMainWindow();
+                                    NSApplication.SharedApplication.Terminate(this);
                                 };
                                 break;
                             case 16:
@@ -999,7 +997,7 @@ namespace MelnoDor
                                 dialog.DialogYesAccepted += (s, e) =>
                                 {
                                     DismissViewController(dialog);
-                                    Process.GetCurrentProcess().CloseMainWindow();
+                                    NSApplication.SharedApplication.Terminate(this);
                                 };
                                 dialog.DialogNoAccepted += (s, e) =>
                                 {
@@ -1008,7 +1006,7 @@ namespace MelnoDor
                                 dialog.DialogAccepted += (s, e) =>
                                 {
                                     DismissViewController(dialog);
-                                    Process.GetCurrentProcess().CloseMainWindow();
+                                    NSApplication.SharedApplication.Terminate(this);
                                 };
                                 break;
                             case 17:
@@ -1033,7 +1031,7 @@ namespace MelnoDor
                                 dialog.DialogYesAccepted += (s, e) =>
                                 {
                                     DismissViewController(dialog);
-                                    Process.GetCurrentProcess().CloseMainWindow();
+                                    NSApplication.SharedApplication.Terminate(this);
                                 };
                                 dialog.DialogNoAccepted += (s, e) =>
                                 {
@@ -1042,7 +1040,7 @@ namespace MelnoDor
                                 dialog.DialogAccepted += (s, e) =>
                                 {
                                     DismissViewController(dialog);
-                                    Process.GetCurrentProcess().CloseMainWindow();
+                                    NSApplication.SharedApplication.Terminate(this);
                                 };
                                 break;
                             case 19:
@@ -1051,7 +1049,7 @@ namespace MelnoDor
                                 dialog.DialogYesAccepted += (s, e) =>
                                 {
                                     DismissViewController(dialog);
-                                    Process.GetCurrentProcess().CloseMainWindow();
+                                    NSApplication.SharedApplication.Terminate(this);
                                 };
                                 dialog.DialogNoAccepted += (s, e) =>
                                 {
@@ -1060,7 +1058,7 @@ namespace MelnoDor
                                 dialog.DialogAccepted += (s, e) =>
                                 {
                                     DismissViewController(dialog);
-                                    Process.GetCurrentProcess().CloseMainWindow();
+                                    NSApplication.SharedApplication.Terminate(this);
                                 };
                                 break;
                             case 20:
@@ -1069,7 +1067,7 @@ namespace MelnoDor
                                 dialog.DialogYesAccepted += (s, e) =>
                                 {
                                     DismissViewController(dialog);
-                                    Process.GetCurrentProcess().CloseMainWindow();
+                                    NSApplication.SharedApplication.Terminate(this);
                                 };
 
                                 dialog.DialogNoAccepted += (s, e) =>
@@ -1079,7 +1077,7 @@ namespace MelnoDor
                                 dialog.DialogAccepted += (s, e) =>
                                 {
                                     DismissViewController(dialog);
-                                    Process.GetCurrentProcess().CloseMainWindow();
+                                    NSApplication.SharedApplication.Terminate(this);
                                 };
                                 break;
                             case 21:
@@ -1088,7 +1086,7 @@ namespace MelnoDor
                                 dialog.DialogYesAccepted += (s, e) =>
                                 {
                                     DismissViewController(dialog);
-                                    Process.GetCurrentProcess().CloseMainWindow();
+                                    NSApplication.SharedApplication.Terminate(this);
                                 };
 
                                 dialog.DialogNoAccepted += (s, e) =>
@@ -1098,7 +1096,7 @@ namespace MelnoDor
                                 dialog.DialogAccepted += (s, e) =>
                                 {
                                     DismissViewController(dialog);
-                                    Process.GetCurrentProcess().CloseMainWindow();
+                                    NSApplication.SharedApplication.Terminate(this);
                                 };
                                 break;
                             case 22:
@@ -1107,7 +1105,7 @@ namespace MelnoDor
                                 dialog.DialogYesAccepted += (s, e) =>
                                 {
                                     DismissViewController(dialog);
-                                    Process.GetCurrentProcess().CloseMainWindow();
+                                    NSApplication.SharedApplication.Terminate(this);
                                 };
 
                                 dialog.DialogNoAccepted += (s, e) =>
@@ -1117,7 +1115,7 @@ namespace MelnoDor
                                 dialog.DialogAccepted += (s, e) =>
                                 {
                                     DismissViewController(dialog);
-                                    Process.GetCurrentProcess().CloseMainWindow();
+                                    NSApplication.SharedApplication.Terminate(this);
                                 };
                                 break;
                             case 23:
@@ -1126,7 +1124,7 @@ namespace MelnoDor
                                 dialog.DialogYesAccepted += (s, e) =>
                                 {
                                     DismissViewController(dialog);
-                                    Process.GetCurrentProcess().CloseMainWindow();
+                                    NSApplication.SharedApplication.Terminate(this);
                                 };
 
                                 dialog.DialogNoAccepted += (s, e) =>
@@ -1136,7 +1134,7 @@ namespace MelnoDor
                                 dialog.DialogAccepted += (s, e) =>
                                 {
                                     DismissViewController(dialog);
-                                    Process.GetCurrentProcess().CloseMainWindow();
+                                    NSApplication.SharedApplication.Terminate(this);
                                 };
                                 break;
                             case 24:
@@ -1145,7 +1143,7 @@ namespace MelnoDor
                                 dialog.DialogYesAccepted += (s, e) =>
                                 {
                                     DismissViewController(dialog);
-                                    Process.GetCurrentProcess().CloseMainWindow();
+                                    NSApplication.SharedApplication.Terminate(this);
                                 };
                                 dialog.DialogNoAccepted += (s, e) =>
                                 {
@@ -1154,7 +1152,7 @@ namespace MelnoDor
                                 dialog.DialogAccepted += (s, e) =>
                                 {
                                     DismissViewController(dialog);
-                                    Process.GetCurrentProcess().CloseMainWindow();
+                                    NSApplication.SharedApplication.Terminate(this);
                                 };
                                 break;
                             case 25:
@@ -1163,7 +1161,7 @@ namespace MelnoDor
                                 dialog.DialogYesAccepted += (s, e) =>
                                 {
                                     DismissViewController(dialog);
-                                    Process.GetCurrentProcess().CloseMainWindow();
+                                    NSApplication.SharedApplication.Terminate(this);
                                 };
                                 dialog.DialogNoAccepted += (s, e) =>
                                 {
@@ -1172,7 +1170,7 @@ namespace MelnoDor
                                 dialog.DialogAccepted += (s, e) =>
                                 {
                                     DismissViewController(dialog);
-                                    Process.GetCurrentProcess().CloseMainWindow();
+                                    NSApplication.SharedApplication.Terminate(this);
                                 };
                                 break;
                             case 26:
@@ -1181,7 +1179,7 @@ namespace MelnoDor
                                 dialog.DialogYesAccepted += (s, e) =>
                                 {
                                     DismissViewController(dialog);
-                                    Process.GetCurrentProcess().CloseMainWindow();
+                                    NSApplication.SharedApplication.Terminate(this);
                                 };
                                 dialog.DialogNoAccepted += (s, e) =>
                                 {
@@ -1190,7 +1188,7 @@ namespace MelnoDor
                                 dialog.DialogAccepted += (s, e) =>
                                 {
                                     DismissViewController(dialog);
-                                    Process.GetCurrentProcess().CloseMainWindow();
+                                    NSApplication.SharedApplication.Terminate(this);
                                 };
                                 break;
                             case 27:
@@ -1199,7 +1197,7 @@ namespace MelnoDor
                                 dialog.DialogYesAccepted += (s, e) =>
                                 {
                                     DismissViewController(dialog);
-                                    Process.GetCurrentProcess().CloseMainWindow();
+                                    NSApplication.SharedApplication.Terminate(this);
                                 };
                                 dialog.DialogNoAccepted += (s, e) =>
                                 {
@@ -1208,7 +1206,7 @@ namespace MelnoDor
                                 dialog.DialogAccepted += (s, e) =>
                                 {
                                     DismissViewController(dialog);
-                                    Process.GetCurrentProcess().CloseMainWindow();
+                                    NSApplication.SharedApplication.Terminate(this);
                                 };
                                 break;
                             case 28:
@@ -1217,7 +1215,7 @@ namespace MelnoDor
                                 dialog.DialogYesAccepted += (s, e) =>
                                 {
                                     DismissViewController(dialog);
-                                    Process.GetCurrentProcess().CloseMainWindow();
+                                    NSApplication.SharedApplication.Terminate(this);
                                 };
                                 dialog.DialogNoAccepted += (s, e) =>
                                 {
@@ -1226,7 +1224,7 @@ namespace MelnoDor
                                 dialog.DialogAccepted += (s, e) =>
                                 {
                                     DismissViewController(dialog);
-                                    Process.GetCurrentProcess().CloseMainWindow();
+                                    NSApplication.SharedApplication.Terminate(this);
                                 };
                                 break;
                             case 29:
@@ -1235,7 +1233,7 @@ namespace MelnoDor
                                 dialog.DialogYesAccepted += (s, e) =>
                                 {
                                     DismissViewController(dialog);
-                                    Process.GetCurrentProcess().CloseMainWindow();
+                                    NSApplication.SharedApplication.Terminate(this);
                                 };
                                 dialog.DialogNoAccepted += (s, e) =>
                                 {
@@ -1244,7 +1242,7 @@ namespace MelnoDor
                                 dialog.DialogAccepted += (s, e) =>
                                 {
                                     DismissViewController(dialog);
-                                    Process.GetCurrentProcess().CloseMainWindow();
+                                    NSApplication.SharedApplication.Terminate(this);
                                 };
                                 break;
                             case 30:
@@ -1253,7 +1251,7 @@ namespace MelnoDor
                                 dialog.DialogYesAccepted += (s, e) =>
                                 {
                                     DismissViewController(dialog);
-                                    Process.GetCurrentProcess().CloseMainWindow();
+                                    NSApplication.SharedApplication.Terminate(this);
                                 };
                                 dialog.DialogNoAccepted += (s, e) =>
                                 {
@@ -1262,7 +1260,7 @@ namespace MelnoDor
                                 dialog.DialogAccepted += (s, e) =>
                                 {
                                     DismissViewController(dialog);
-                                    Process.GetCurrentProcess().CloseMainWindow();
+                                    NSApplication.SharedApplication.Terminate(this);
                                 };
                                 break;
                             case 31:
@@ -1271,7 +1269,7 @@ namespace MelnoDor
                                 dialog.DialogYesAccepted += (s, e) =>
                                 {
                                     DismissViewController(dialog);
-                                    Process.GetCurrentProcess().CloseMainWindow();
+                                    NSApplication.SharedApplication.Terminate(this);
                                 };
                                 dialog.DialogNoAccepted += (s, e) =>
                                 {
@@ -1280,7 +1278,7 @@ namespace MelnoDor
                                 dialog.DialogAccepted += (s, e) =>
                                 {
                                     DismissViewController(dialog);
-                                    Process.GetCurrentProcess().CloseMainWindow();
+                                    NSApplication.SharedApplication.Terminate(this);
                                 };
                                 break;
                             case 32:
@@ -1298,7 +1296,7 @@ namespace MelnoDor
                                 dialog.DialogAccepted += (s, e) =>
                                 {
                                     DismissViewController(dialog);
-                                    Process.GetCurrentProcess().CloseMainWindow();
+                                    NSApplication.SharedApplication.Terminate(this);
                                 };
                                 break;
                         }
@@ -1775,7 +1773,7 @@ namespace MelnoDor
                                     }
                                     else
                                     {
-                                        m_rPathBasic = dlg.DirectoryUrl.Path;
+                                        m_rPathBasic = m_rPathLast = dlg.DirectoryUrl.Path;
                                     }
                                 }
                             }
@@ -1908,7 +1906,7 @@ namespace MelnoDor
                     AlramViewButton.PerformClick(Self);
                 }
 
-                String strsn = m_rPathLast + Utils.ByteToString(pFileContext.pFileName);
+                String strsn = Path.Combine(m_rPathLast, Utils.ByteToString(pFileContext.pFileName));
 
                 if (!IsPathInside(Path.GetDirectoryName(m_rPathLast), strsn))
                 {
@@ -2418,6 +2416,7 @@ namespace MelnoDor
                     else
                     {
                         // 존재하지 않음 파일을 새로 만들어야함
+                        Directory.CreateDirectory(Path.GetDirectoryName(szFullPath));
                         System.IO.FileStream fs = System.IO.File.Create(szFullPath);
                         fs.Close();
                     }
@@ -2455,7 +2454,6 @@ namespace MelnoDor
                             break;
                         }
                     }
-
                     if (nFreeSpace <= pCurrentTrans.nFileSizeReal - nOpenSize)
                     {
                         pCurrentTrans.bReDownCheck = false;
@@ -3032,6 +3030,7 @@ namespace MelnoDor
 
                         this.InvokeOnMainThread(() =>
                         {
+                            pfile.nDownState = _dataSource.GetContents(pfile.nBoardFileIndex).nDownState; // 중지 버튼으로 바뀐 상태
                             _dataSource.SetContents(pfile);
                             ListCtrl.DataSource = _dataSource;
                             ListCtrl.Delegate = new DownContentsTableDelegate(this, _dataSource);
@@ -3068,6 +3067,7 @@ namespace MelnoDor
                             {
                                 DownLoadButton.Tag = 1;
                             });
+                            completeFileTrans();
                         }
                     }
                 }
@@ -3097,6 +3097,119 @@ namespace MelnoDor
             m_ReceiveSize = Convert.ToUInt64(obj["receive_size"].ToString());
 
             return state;
+        }
+
+        private void _downloadProcHigh(object param)
+        {
+            _downloadProc(param);
+        }
+
+        // 그리드 없이 파일 서버에서 직접 받음 (작은 파일, 자막, 그리드 실패 후의 큰 파일)
+        private void _downloadProc(object param)
+        {
+            ulong nBoardFileIndex = (ulong)param;
+            PDOWNCONTEXT pfile = _dataSource.GetContents(nBoardFileIndex);
+            bool bRunning = true;
+            ulong nHeld = pfile.nFileSizeStart;
+
+            // 목록의 행을 갱신, bCheckStop 이면 중지 버튼으로 상태가 바뀌었을 때 갱신하지 않고 false
+            bool UpdateRow(bool bCheckStop)
+            {
+                bool bKeep = true;
+                this.InvokeOnMainThread(() =>
+                {
+                    bKeep = !bCheckStop || _dataSource.GetContents(nBoardFileIndex).nDownState == 1;
+                    if (bKeep || pfile.nDownState != 1)
+                    {
+                        _dataSource.SetContents(pfile);
+                        ListCtrl.DataSource = _dataSource;
+                        ListCtrl.Delegate = new DownContentsTableDelegate(this, _dataSource);
+                        ListCtrl.ReloadData();
+                    }
+                });
+                return bKeep;
+            }
+
+            m_nDownloading = true;
+            m_nFTPDownRecvSize = 0;
+            pfile.nDownState = 1;
+            pfile.nFTPSizeEnd = nHeld;
+            UpdateRow(false);
+
+            try
+            {
+                string url = "http://grid.download.example/" + Uri.EscapeDataString(Utils.ByteToString(pfile.FileServerInfo.szFilePath));
+                using (System.Net.Http.HttpClient http = new System.Net.Http.HttpClient { Timeout = Timeout.InfiniteTimeSpan })
+                using (System.Net.Http.HttpRequestMessage request = new System.Net.Http.HttpRequestMessage(System.Net.Http.HttpMethod.Get, url))
+                using (FileStream fs = new FileStream(Utils.ByteToString(pfile.pFullPath), FileMode.OpenOrCreate, FileAccess.Write))
+                {
+                    request.Headers.Range = new System.Net.Http.Headers.RangeHeaderValue((long)nHeld, null);
+                    fs.Seek((long)nHeld, SeekOrigin.Begin);
+
+                    using (System.Net.Http.HttpResponseMessage response = http.Send(request, System.Net.Http.HttpCompletionOption.ResponseHeadersRead))
+                    using (Stream body = response.Content.ReadAsStream())
+                    {
+                        response.EnsureSuccessStatusCode();
+                        byte[] buf = new byte[65536];
+                        Stopwatch watch = Stopwatch.StartNew();
+                        int n;
+                        while (bRunning && (n = body.Read(buf, 0, buf.Length)) > 0)
+                        {
+                            fs.Write(buf, 0, n);
+                            nHeld += (ulong)n;
+
+                            if (watch.ElapsedMilliseconds >= 1000 || nHeld >= pfile.nFileSizeReal)
+                            {
+                                // 초당 속도, 받은 크기
+                                m_nFTPDownRecvSize = (ulong)((nHeld - pfile.nFileSizeEnd) * 1000 / (ulong)Math.Max(1, watch.ElapsedMilliseconds));
+                                watch.Restart();
+                                pfile.nFTPSizeEnd = pfile.nFileSizeEnd;
+                                pfile.nFileSizeEnd = nHeld;
+                                pfile.nDownCurrentSpeed = m_nFTPDownRecvSize;
+                                bRunning = UpdateRow(true);
+                                ReSetTransInfo(true);
+                            }
+                        }
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                LogInfo("_downloadProc " + nBoardFileIndex + " : " + ex.Message);
+            }
+
+            m_nDownloading = false;
+            pfile.nFileSizeEnd = nHeld;
+            pfile.nDownSpeedInfo = "0.0 MB/초";
+
+            if (nHeld < pfile.nFileSizeReal)
+            {
+                // 중지 또는 실패
+                pfile.nDownState = 2;
+                UpdateRow(false);
+                if (bRunning)
+                {
+                    NextDownloadStart();
+                }
+                return;
+            }
+
+            pfile.nDownState = 5;
+            UpdateRow(false);
+            ReSetTransInfo(true);
+
+            this.InvokeOnMainThread(() =>
+            {
+                DownLoadButton.Tag = 1;
+            });
+            if (_dataSource.nextContentsDownCheck())
+            {
+                NextDownloadStart();
+            }
+            else
+            {
+                completeFileTrans();
+            }
         }
 
         private void completeFileTrans()
@@ -3157,7 +3270,7 @@ namespace MelnoDor
                 {
                     _callMode = 30;
                     AlramViewButton.PerformClick(Self);
-                    Process.GetCurrentProcess().CloseMainWindow();
+                    NSApplication.SharedApplication.Terminate(this);
                 }
                 else
                 {
@@ -3284,7 +3397,6 @@ namespace MelnoDor
                 for (int i = 0; i < pRemove.Count; i++)
                 {
                     _dataSource.Contents.RemoveAt(pRemove[i] - i);
-                    getParameterInfo.RemoveAt(i);
                 }
 
                 ListCtrl.DataSource = _dataSource;
@@ -3632,7 +3744,6 @@ namespace MelnoDor
                 {
                     if ((selectedRowContent.nDownState == 20) || (selectedRowContent.nDownState == 0) || (selectedRowContent.nDownState == 2))
                     {
-                        getParameterInfo.RemoveAt((int)selectedRow);
                         _dataSource.Contents.Remove(selectedRowContent);
                         ListCtrl.DataSource = _dataSource;
                         ListCtrl.Delegate = new DownContentsTableDelegate(this, _dataSource);
