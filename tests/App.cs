@@ -91,6 +91,16 @@ namespace MelnoDor.Tests
             }
         }
 
+        // the first line at or after 'from' that contains text
+        public string Line(string text, int from = 0)
+        {
+            int index = WaitFor(text, from);
+            lock (_lines)
+            {
+                return _lines[index];
+            }
+        }
+
         // answers the open panel that appears next (empty: cancel)
         public void AnswerPanel(string folder = "", int from = 0)
         {

@@ -101,7 +101,7 @@ namespace MelnoDor.Tests
         {
             App app = Start(0, Link("melno melno123", Movie, "7"));
             int sheet = app.WaitFor("[sheet] 알려드립니다");
-            Assert.Contains("잘못된 값이 인지되, 프로그램을 종료하겠습니다.", app.Output.Split('\n')[sheet + 1]);
+            Assert.Contains("잘못된 값이 인지되, 프로그램을 종료하겠습니다.", app.Line("", sheet + 1));
         }
 
         [Theory]
@@ -137,7 +137,7 @@ namespace MelnoDor.Tests
             App app = Start(0, Link("melno melno123", "10 5001,5002 7001,7002"));
             app.AnswerPanel();
             int sheet = app.WaitFor("[sheet] 알려드립니다.");
-            Assert.Contains("전송성공 : 4 전송실패 : 0", app.Output.Split('\n')[sheet + 2]);
+            Assert.Contains("전송성공 : 4 전송실패 : 0", app.Line("", sheet + 2));
             app.Send("click NoButtonClick");
 
             AssertServed(Path.Combine(SaveFolder, "movie.mp4"), 3001, 12000000);
@@ -238,8 +238,7 @@ namespace MelnoDor.Tests
             app.Send("click SavePathChange");
             app.WaitFor("[sheet] 환경설정", from);
             app.Send("show");
-            int line = app.WaitFor("AutoDownLoadCheck:", from);
-            Assert.Contains("image=check_normal_1.jpg tag=1", app.Output.Split('\n')[line]);
+            Assert.Contains("image=check_normal_1.jpg tag=1", app.Line("AutoDownLoadCheck:", from));
         }
 
         [Fact]
@@ -295,8 +294,9 @@ namespace MelnoDor.Tests
             int from = app.Count;
             app.Send("click PlayButtonClick");
             app.Send("click SaveFolderOpenClick");
-            app.WaitFor("[AVPlayer] play: " + Path.Combine(SaveFolder, "Drama", "ep1.mp4"), from);
-            app.WaitFor("[NSWorkspace] show in folder: " + Path.Combine(SaveFolder, "Drama", "ep1.mp4"), from);
+            string ep1 = Path.Combine(SaveFolder, "Drama", "ep1.mp4");
+            Assert.Equal(ep1, Path.GetFullPath(app.Line("[AVPlayer] play: ", from).Substring(17)));
+            Assert.Equal(ep1, Path.GetFullPath(app.Line("[NSWorkspace] show in folder: ", from).Substring(30)));
         }
 
         [Fact]
