@@ -4,6 +4,8 @@ using System.Collections.Generic;
 using System.CodeDom.Compiler;
 using System.IO;
 using System.Linq;
+using System.Net.Http;
+using System.Net.Http.Headers;
 using System.Text;
 using System.Threading;
 using System.Runtime.InteropServices;
@@ -2454,6 +2456,7 @@ namespace MelnoDor
                             break;
                         }
                     }
+
                     if (nFreeSpace <= pCurrentTrans.nFileSizeReal - nOpenSize)
                     {
                         pCurrentTrans.bReDownCheck = false;
@@ -3139,14 +3142,14 @@ namespace MelnoDor
             try
             {
                 string url = "http://grid.download.example/" + Uri.EscapeDataString(Utils.ByteToString(pfile.FileServerInfo.szFilePath));
-                using (System.Net.Http.HttpClient http = new System.Net.Http.HttpClient { Timeout = Timeout.InfiniteTimeSpan })
-                using (System.Net.Http.HttpRequestMessage request = new System.Net.Http.HttpRequestMessage(System.Net.Http.HttpMethod.Get, url))
+                using (HttpClient http = new HttpClient { Timeout = Timeout.InfiniteTimeSpan })
+                using (HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Get, url))
                 using (FileStream fs = new FileStream(Utils.ByteToString(pfile.pFullPath), FileMode.OpenOrCreate, FileAccess.Write))
                 {
-                    request.Headers.Range = new System.Net.Http.Headers.RangeHeaderValue((long)nHeld, null);
+                    request.Headers.Range = new RangeHeaderValue((long)nHeld, null);
                     fs.Seek((long)nHeld, SeekOrigin.Begin);
 
-                    using (System.Net.Http.HttpResponseMessage response = http.Send(request, System.Net.Http.HttpCompletionOption.ResponseHeadersRead))
+                    using (HttpResponseMessage response = http.Send(request, HttpCompletionOption.ResponseHeadersRead))
                     using (Stream body = response.Content.ReadAsStream())
                     {
                         response.EnsureSuccessStatusCode();

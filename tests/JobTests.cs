@@ -75,6 +75,17 @@ namespace MelnoDor.Tests
             app.Send("click OkButtonClick");
         }
 
+        // auto start off, then the folder product's three rows listed and waiting
+        App StartWithDramaListed()
+        {
+            App app = Start(0);
+            AutoStartOff(app);
+            app.Send("open " + Link("melno melno123", Drama));
+            app.AnswerPanel();
+            app.ShowUntil(x => Rows(x).Length == 3);
+            return app;
+        }
+
         [Fact]
         public void Start_ShowsSaveFolderAndTheSavedCheckButtons()
         {
@@ -117,11 +128,7 @@ namespace MelnoDor.Tests
         [Fact]
         public void SecondLoginOfTheSameUser_YesTakesOver_AndTheFirstLosesItsConnection()
         {
-            App first = Start(0);
-            AutoStartOff(first);
-            first.Send("open " + Link("melno melno123", Drama));
-            first.AnswerPanel();
-            first.ShowUntil(x => Rows(x).Length == 3);
+            App first = StartWithDramaListed();
 
             App second = Start(0, Link("melno melno123", Drama));
             second.WaitFor("[sheet] 중복접속 처리");
@@ -212,11 +219,7 @@ namespace MelnoDor.Tests
         [Fact]
         public void Settings_AutoStartOffIsKept_AndANewSaveFolderTakesTheListedFiles()
         {
-            App app = Start(0);
-            AutoStartOff(app);
-            app.Send("open " + Link("melno melno123", Drama));
-            app.AnswerPanel();
-            app.ShowUntil(x => Rows(x).Length == 3);
+            App app = StartWithDramaListed();
             Assert.All(Rows(app.Show()), row => Assert.Contains(" | 필터링 | ", row));
 
             string other = Path.Combine(_home, "other");
@@ -244,11 +247,7 @@ namespace MelnoDor.Tests
         [Fact]
         public void Rows_MoveUpDownFirstLast_OnlyWithinTheList()
         {
-            App app = Start(0);
-            AutoStartOff(app);
-            app.Send("open " + Link("melno melno123", Drama));
-            app.AnswerPanel();
-            app.ShowUntil(x => Rows(x).Length == 3);
+            App app = StartWithDramaListed();
 
             app.Send("select 2");
             app.Send("click ListItemMoveUp");
@@ -271,11 +270,7 @@ namespace MelnoDor.Tests
         [Fact]
         public void RowClickDeletePlayAndShowInFolder_WorkOnTheSelectedRow()
         {
-            App app = Start(0);
-            AutoStartOff(app);
-            app.Send("open " + Link("melno melno123", Drama));
-            app.AnswerPanel();
-            app.ShowUntil(x => Rows(x).Length == 3);
+            App app = StartWithDramaListed();
 
             app.Send("select 1");
             Assert.Equal(Path.Combine(SaveFolder, "Drama", "ep2.mp4"), Path.GetFullPath(app.Show()["StaticPathLabel"]));
