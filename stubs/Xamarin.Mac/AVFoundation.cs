@@ -25,7 +25,5 @@ namespace AVFoundation
         {
             Host.Print("[AVPlayer] play: " + (CurrentItem?.Asset as AVUrlAsset)?.Url?.Path);
         }
-
-        public void Pause() { }
     }
 }

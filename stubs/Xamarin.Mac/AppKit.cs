@@ -73,7 +73,6 @@ namespace AppKit
     public class NSProgressIndicator : NSView
     {
         public double DoubleValue { get; set; }
-        public double MinValue { get; set; }
         public double MaxValue { get; set; } = 100;
     }
 
@@ -125,8 +124,6 @@ namespace AppKit
                 SelectedRow = row;
             }
         }
-
-        public void DeselectAll(NSObject sender) => SelectedRow = -1;
 
         // Nothing to redraw: only drops a selection that is past the last row.
         public void ReloadData()

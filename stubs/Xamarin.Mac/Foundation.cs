@@ -108,8 +108,6 @@ namespace Foundation
     {
         private static readonly object FileLock = new object();
 
-        public static NSUserDefaults StandardUserDefaults { get; } = new NSUserDefaults();
-
         private static string FilePath => System.IO.Path.Combine(
             Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".NSUserDefaults");
 
@@ -161,7 +159,6 @@ namespace Foundation
     public class NSIndexSet(int value) : NSObject
     {
         public nuint FirstIndex { get; } = (nuint)value;
-        public nuint Count => 1;
     }
 
     [AttributeUsage(AttributeTargets.Class | AttributeTargets.Interface)]
@@ -184,14 +181,6 @@ namespace Foundation
     public sealed class ActionAttribute(string selector) : Attribute
     {
         public ActionAttribute() : this(null) { }
-
-        public string Selector { get; set; } = selector;
-    }
-
-    [AttributeUsage(AttributeTargets.Method | AttributeTargets.Property | AttributeTargets.Constructor)]
-    public sealed class ExportAttribute(string selector) : Attribute
-    {
-        public ExportAttribute() : this(null) { }
 
         public string Selector { get; set; } = selector;
     }
