@@ -5,12 +5,10 @@ namespace MelnoDor
     // 목록의 칸: 0 파일명, 1 상태, 2 진행 막대, 3 속도
     public class DownContentsTableDelegate : NSTableViewDelegate
     {
-        readonly ViewController _controller;
         readonly DownContentsTabelDataSource _dataSource;
 
         public DownContentsTableDelegate(ViewController controller, DownContentsTabelDataSource dataSource)
         {
-            _controller = controller;
             _dataSource = dataSource;
         }
 
