@@ -275,12 +275,6 @@ namespace MelnoDor.StandIn
             }
         }
 
-        static string Text(byte[] bytes)
-        {
-            int end = Array.IndexOf(bytes, (byte)0);
-            return Encoding.UTF8.GetString(bytes, 0, end < 0 ? bytes.Length : end);
-        }
-
         // ---- HTTP: app_setting.php and the grid file server ----
 
         void ServeHttp(TcpClient client)
@@ -296,7 +290,7 @@ namespace MelnoDor.StandIn
             string[] request = lines[0].Split(' ');
             if (request.Length < 3)
             {
-                SendText(stream, 400, "Bad Request", "bad request\n", false);
+                SendText(stream, 400, "Bad Request", "bad request\n");
                 return;
             }
             Dictionary<string, string> headers = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
@@ -327,20 +321,19 @@ namespace MelnoDor.StandIn
             host = (colonAt < 0 ? host : host.Substring(0, colonAt)).ToLowerInvariant();
             int query = path.IndexOf('?');
             path = query < 0 ? path : path.Substring(0, query);
-            bool headOnly = request[0] == "HEAD";
 
             if (host == SiteHost && path == "/mmsv/app_setting.php")
             {
-                SendText(stream, 200, "OK", $"127.0.0.1:{SessionPort}\n", headOnly);
+                SendText(stream, 200, "OK", $"127.0.0.1:{SessionPort}\n");
             }
             else if (host == GridHost && path.Length > 1
                 && _byServerName.TryGetValue(Uri.UnescapeDataString(path.Substring(1)), out ServedFile file))
             {
-                ServeGrid(stream, file, headers, headOnly);
+                ServeGrid(stream, file, headers);
             }
             else
             {
-                SendText(stream, 404, "Not Found", "not found\n", headOnly);
+                SendText(stream, 404, "Not Found", "not found\n");
             }
         }
 
@@ -371,21 +364,18 @@ namespace MelnoDor.StandIn
             stream.Write(Encoding.ASCII.GetBytes(head));
         }
 
-        static void SendText(Stream stream, int status, string reason, string text, bool headOnly, string extra = "")
+        static void SendText(Stream stream, int status, string reason, string text, string extra = "")
         {
             byte[] body = Encoding.UTF8.GetBytes(text);
             WriteHead(stream, status, reason, "text/plain; charset=utf-8", body.Length, extra);
-            if (!headOnly)
-            {
-                stream.Write(body);
-            }
+            stream.Write(body);
         }
 
-        void ServeGrid(Stream stream, ServedFile file, Dictionary<string, string> headers, bool headOnly)
+        void ServeGrid(Stream stream, ServedFile file, Dictionary<string, string> headers)
         {
             if (file.GridFail && headers.GetValueOrDefault("User-Agent", "").StartsWith("mgrid"))
             {
-                SendText(stream, 503, "Service Unavailable", "grid unavailable\n", headOnly);
+                SendText(stream, 503, "Service Unavailable", "grid unavailable\n");
                 return;
             }
             long start = 0;
@@ -394,25 +384,17 @@ namespace MelnoDor.StandIn
             string extra = "Accept-Ranges: bytes\r\n";
             if (headers.TryGetValue("Range", out string range) && range.StartsWith("bytes="))
             {
-                string[] parts = range.Substring(6).Split('-');
-                if (!long.TryParse(parts[0], out start) || start >= file.Size)
+                // bytes=N- : from N to the end
+                if (!long.TryParse(range.Substring(6).Split('-')[0], out start) || start >= file.Size)
                 {
-                    SendText(stream, 416, "Range Not Satisfiable", "range not satisfiable\n", headOnly,
+                    SendText(stream, 416, "Range Not Satisfiable", "range not satisfiable\n",
                         $"Content-Range: bytes */{file.Size}\r\n");
                     return;
-                }
-                if (parts.Length > 1 && long.TryParse(parts[1], out long last) && last >= start && last < end)
-                {
-                    end = last;
                 }
                 status = 206;
                 extra += $"Content-Range: bytes {start}-{end}/{file.Size}\r\n";
             }
             WriteHead(stream, status, status == 206 ? "Partial Content" : "OK", "application/octet-stream", end - start + 1, extra);
-            if (headOnly)
-            {
-                return;
-            }
             int chunk = _rateKBps > 0 ? Math.Max(1, _rateKBps * 1024 / 10) : 65536;
             byte[] buf = new byte[chunk];
             for (long pos = start; pos <= end && !_disposed; )
@@ -447,7 +429,7 @@ namespace MelnoDor.StandIn
                             Packet.Write(stream, type, Packet.ToBytes(auth));
                             break;
                         case MESSAGE_TYPE.LOAD_DOWNLIST:
-                            string list = loggedIn == null ? "" : DownList(Text(body).Trim());
+                            string list = loggedIn == null ? "" : DownList(Utils.ByteToString(body).Trim());
                             Packet.Write(stream, type, Encoding.UTF8.GetBytes(list));
                             break;
                         case MESSAGE_TYPE.LOAD_DOWNPRE:
@@ -499,8 +481,8 @@ namespace MelnoDor.StandIn
 
         LOGIN_RESULT Login(TcpClient client, INFOAUTH auth, ref string loggedIn)
         {
-            string id = Text(auth.pUserID ?? new byte[0]);
-            string pw = Text(auth.pUserPW ?? new byte[0]);
+            string id = Utils.ByteToString(auth.pUserID);
+            string pw = Utils.ByteToString(auth.pUserPW);
             if (!_users.TryGetValue(id, out User user))
             {
                 return LOGIN_RESULT.LOGIN_RESULT_FAIL_ID;
