@@ -64,7 +64,7 @@ namespace MelnoDor
 
             if (dlg.RunModal() == 1)
             {
-                SetPath = dlg.DirectoryUrl.Path;
+                SetPath = dlg.Url.Path;
                 PathText.StringValue = SetPath;
                 PathChangeCheck = true;
             }

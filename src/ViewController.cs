@@ -219,8 +219,8 @@ namespace MelnoDor
                         if (foundIndex == -1)
                         {
                             getParameterInfo.Add(GetParameterArgmunts);
+                            InitCommand(GetParameterArgmunts);
                         }
-                        InitCommand(GetParameterArgmunts);
                     }
                 }
             }
@@ -451,6 +451,7 @@ namespace MelnoDor
 
                 if (_works.Init(ref m_arrServerList))//서버리스트 워너 호출 
                 {
+                    KillTimer(ONTIMER.DEF_TIMER_SERVER_PING);
                     SetTimer(ONTIMER.DEF_TIMER_SERVER_PING, 1000);
                     INFOAUTH pLogin = new INFOAUTH();
 
@@ -481,6 +482,7 @@ namespace MelnoDor
             {
                 if (_works.Init(ref m_arrServerList))//서버리스트 워너 호출 
                 {
+                    KillTimer(ONTIMER.DEF_TIMER_SERVER_PING);
                     SetTimer(ONTIMER.DEF_TIMER_SERVER_PING, 1000);
 
                     INFOAUTH pLogin = new INFOAUTH();
@@ -1763,7 +1765,7 @@ namespace MelnoDor
                                 {
                                     if (strFileOrFolderCheck == "folder")
                                     {
-                                        string selectedDirPath = dlg.DirectoryUrl.Path + @"/" + strGetFolderName;
+                                        string selectedDirPath = dlg.Url.Path + @"/" + strGetFolderName;
                                         DirectoryInfo selectedDir = new DirectoryInfo(selectedDirPath);
                                         if (!selectedDir.Exists)
                                         {
@@ -1775,7 +1777,7 @@ namespace MelnoDor
                                     }
                                     else
                                     {
-                                        m_rPathBasic = m_rPathLast = dlg.DirectoryUrl.Path;
+                                        m_rPathBasic = m_rPathLast = dlg.Url.Path;
                                     }
                                 }
                             }
@@ -1910,7 +1912,7 @@ namespace MelnoDor
 
                 String strsn = Path.Combine(m_rPathLast, Utils.ByteToString(pFileContext.pFileName));
 
-                if (!IsPathInside(Path.GetDirectoryName(m_rPathLast), strsn))
+                if (!IsPathInside(m_rPathLast, strsn))
                 {
                     return sss;
                 }
@@ -2865,7 +2867,7 @@ namespace MelnoDor
             groupJson = groupJson.Replace("{11}", "YOUR_GRID_PASSWORD");
             groupJson = groupJson.Replace("{5}", "melnodor");
             groupJson = groupJson.Replace("{4}", "http://grid.download.example");
-            groupJson = groupJson.Replace("{7}", Utils.ByteToString(pfile.FileServerInfo.szFilePath));
+            groupJson = groupJson.Replace("{7}", Utils.ByteToString(pfile.FileServerInfo.szFilePath).Replace("\\", "\\\\").Replace("\"", "\\\""));
             groupJson = groupJson.Replace("{2}", Convert.ToString(pfile.nBoardFileIndex));
             groupJson = groupJson.Replace("{22}", "");
 
@@ -2875,7 +2877,7 @@ namespace MelnoDor
                 groupJson = groupJson.Replace("{1}", linkStrArr[0]);
             }
             groupJson = groupJson.Replace("{0}", pfile.nFileSizeReal.ToString());
-            groupJson = groupJson.Replace("{3}", Utils.ByteToString(pfile.pFullPath));
+            groupJson = groupJson.Replace("{3}", Utils.ByteToString(pfile.pFullPath).Replace("\\", "\\\\").Replace("\"", "\\\""));
 
             long exp = Utils.ConvertDatetimeToInt(DateTime.Now.Ticks) + 280800;
 
@@ -3045,6 +3047,7 @@ namespace MelnoDor
                     {
                         m_bRunning = false;
                         pfile.nDownState = 5;
+                        pfile.nFileSizeEnd = pfile.nFileSizeStart + m_ReceiveSize;
                         pfile.nDownSpeedInfo = "0.0 MB/초";
 
                         this.InvokeOnMainThread(() =>
@@ -3384,7 +3387,7 @@ namespace MelnoDor
 
         partial void CompleteFileDeleteButtonClick(NSObject sender)
         {
-            if (_dataSource.Contents.Count > 1)
+            if (_dataSource.Contents.Count > 0)
             {
                 List<int> pRemove = new List<int>();
                 PDOWNCONTEXT pdxPath;
@@ -3399,6 +3402,8 @@ namespace MelnoDor
 
                 for (int i = 0; i < pRemove.Count; i++)
                 {
+                    m_nFileCount--;
+                    m_nFileSizeTotal -= _dataSource.Contents[pRemove[i] - i].nFileSizeReal;
                     _dataSource.Contents.RemoveAt(pRemove[i] - i);
                 }
 
@@ -3497,7 +3502,7 @@ namespace MelnoDor
 
         partial void ListCtrlClick(NSObject sender)
         {
-            if (_dataSource.Contents.Count > 1)
+            if (_dataSource.Contents.Count > 0)
             {
                 nint selectedRow = ListCtrl.SelectedRow;
                 if (selectedRow != -1)
@@ -3747,6 +3752,8 @@ namespace MelnoDor
                 {
                     if ((selectedRowContent.nDownState == 20) || (selectedRowContent.nDownState == 0) || (selectedRowContent.nDownState == 2))
                     {
+                        m_nFileCount--;
+                        m_nFileSizeTotal -= selectedRowContent.nFileSizeReal;
                         _dataSource.Contents.Remove(selectedRowContent);
                         ListCtrl.DataSource = _dataSource;
                         ListCtrl.Delegate = new DownContentsTableDelegate(this, _dataSource);

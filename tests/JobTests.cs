@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using MelnoDor.StandIn;
 using Xunit;
 
@@ -87,7 +88,7 @@ namespace MelnoDor.Tests
         }
 
         [Fact]
-        public void Start_ShowsSaveFolderAndTheSavedCheckButtons()
+        public void Start_ShowsSaveFolderAndTheSavedCheckButtons_AndStartWithNothingListedGivesAlarm17()
         {
             App app = Start(0);
             Dictionary<string, string> shown = app.Show();
@@ -102,9 +103,13 @@ namespace MelnoDor.Tests
             app.Send("quit");
             Assert.True(app.WaitExit());
 
-            shown = Start(0).Show();
+            app = Start(0);
+            shown = app.Show();
             Assert.Contains("image=check_normal_2.jpg tag=2", shown["PCExit"]);
             Assert.Contains("image=check_normal_2.jpg tag=2", shown["ProgramExit"]);
+
+            app.Send("click DownLoadButtonClick");
+            app.WaitFor("전송 가능한 파일이 존재하지 않습니다!");
         }
 
         [Fact]
@@ -139,9 +144,10 @@ namespace MelnoDor.Tests
         }
 
         [Fact]
-        public void TwoProducts_DownloadThroughGridAndDirect_ThenAlarm32()
+        public void TwoProducts_DownloadThroughGridAndDirect_ThenAlarm32_AndTheSameLinkAgainAddsNothing()
         {
-            App app = Start(0, Link("melno melno123", "10 5001,5002 7001,7002"));
+            string link = Link("melno melno123", "10 5001,5002 7001,7002");
+            App app = Start(0, link);
             app.AnswerPanel();
             int sheet = app.WaitFor("[sheet] 알려드립니다.");
             Assert.Contains("전송성공 : 4 전송실패 : 0", app.Line("", sheet + 2));
@@ -151,8 +157,20 @@ namespace MelnoDor.Tests
             AssertServed(Path.Combine(SaveFolder, "Drama", "ep1.mp4"), 3002, 400000);
             AssertServed(Path.Combine(SaveFolder, "Drama", "ep2.mp4"), 3003, 300000);
             AssertServed(Path.Combine(SaveFolder, "Drama", "ep1.srt"), 3004, 2000);
-            Assert.All(Rows(app.Show()), row => Assert.Contains(" | 완료 | 100% ", row));
+            Assert.All(Rows(app.Show()), row => Assert.Matches(@" \| 완료 \| 100% .*\(100%\)", row));
             Assert.Contains("MESSAGE_TYPE.CHK_AUTH Send", File.ReadAllText(Path.Combine(SaveFolder, "Logs.txt")));
+
+            int pings = _server.Pings;
+            Thread.Sleep(3000);
+            Assert.InRange(_server.Pings - pings, 2, 4);
+
+            int from = app.Count;
+            app.Send("open " + link);
+            app.Send("open " + Link("melno melno123", "10 5003 7003"));
+            app.AnswerPanel("", from);
+            app.WaitFor("해당파일의 서버부하로 전송이 불가능합니다", from);
+            app.Send("click NoButtonClick");
+            Assert.Equal(new[] { "movie.mp4", "ep1.mp4", "ep2.mp4", "ep1.srt", "busy.mp4" }, Names(app.Show()));
         }
 
         [Fact]
@@ -281,6 +299,9 @@ namespace MelnoDor.Tests
             app.Send("click DownLoadButtonClick");
             app.WaitFor("전송성공 : 2 전송실패 : 0");
             app.Send("click NoButtonClick");
+            Dictionary<string, string> totals = app.Show();
+            Assert.Equal("2 / 2", totals["StaticFileCount"]);
+            Assert.Equal("100%", totals["StaticAllPercent"]);
             app.Send("select 0");
             app.Send("click ListItemMoveDown");
             app.Send("click SelectFileDeleteButtonClick");
@@ -292,6 +313,19 @@ namespace MelnoDor.Tests
             string ep1 = Path.Combine(SaveFolder, "Drama", "ep1.mp4");
             Assert.Equal(ep1, Path.GetFullPath(app.Line("[AVPlayer] play: ", from).Substring(17)));
             Assert.Equal(ep1, Path.GetFullPath(app.Line("[NSWorkspace] show in folder: ", from).Substring(30)));
+        }
+
+        [Fact]
+        public void OneRow_ClickShowsItsPath_AndDeleteCompletedRemovesIt()
+        {
+            App app = Start(0, Link("melno melno123", Movie));
+            app.AnswerPanel();
+            app.WaitFor("전송성공 : 1 전송실패 : 0");
+            app.Send("click NoButtonClick");
+            app.Send("select 0");
+            Assert.Equal(Path.Combine(SaveFolder, "movie.mp4"), Path.GetFullPath(app.Show()["StaticPathLabel"]));
+            app.Send("click CompleteFileDeleteButtonClick");
+            Assert.Empty(Rows(app.Show()));
         }
 
         [Fact]

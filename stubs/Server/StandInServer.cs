@@ -58,6 +58,8 @@ namespace MelnoDor.StandIn
 
         public int HttpPort { get; }
         public int SessionPort { get; }
+        public int Pings => _pings; // keep-alive pings received, all connections
+        int _pings;
 
         public StandInServer(string dataFile, int httpPort = 0, int rateKBps = 0)
         {
@@ -463,6 +465,7 @@ namespace MelnoDor.StandIn
                             break;
                         default:
                             // USER_PTR_UPDATE is a keep-alive ping: no reply
+                            Interlocked.Increment(ref _pings);
                             break;
                     }
                 }

@@ -125,6 +125,11 @@ namespace AppKit
             }
         }
 
+        public void DeselectAll(NSObject sender)
+        {
+            SelectedRow = -1;
+        }
+
         // Nothing to redraw: only drops a selection that is past the last row.
         public void ReloadData()
         {
@@ -225,7 +230,7 @@ namespace AppKit
             {
                 return 0;
             }
-            DirectoryUrl = Url = new NSUrl(line, true);
+            DirectoryUrl = Url = new NSUrl(System.IO.Path.GetFullPath(line), true);
             return 1;
         }
     }

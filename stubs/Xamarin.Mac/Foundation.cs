@@ -124,7 +124,10 @@ namespace Foundation
                 {
                     values[defaultName] = value;
                 }
-                File.WriteAllLines(FilePath, values.Select(p => Escape(p.Key) + "=" + Escape(p.Value)));
+                // written whole, then moved over the old file: another instance never reads half a file
+                string written = FilePath + "." + Environment.ProcessId;
+                File.WriteAllLines(written, values.Select(p => Escape(p.Key) + "=" + Escape(p.Value)));
+                File.Move(written, FilePath, true);
             }
         }
 

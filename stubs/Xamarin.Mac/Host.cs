@@ -237,7 +237,14 @@ namespace AppKit
                         Print("[host] no table");
                         break;
                     }
-                    table.SelectRow((nint)row, false);
+                    if (row >= 0 && row < table.RowCount)
+                    {
+                        table.SelectRow((nint)row, false);
+                    }
+                    else
+                    {
+                        table.DeselectAll(null); // a click below the last row
+                    }
                     table.SendAction(table);
                     break;
                 case "show":
