@@ -109,7 +109,7 @@ namespace MelnoDor
             }
         }
         PDOWNCONTEXT _getSelectContents;
-        private PDOWNCONTEXT pSabeFile; // Precess File
+        private PDOWNCONTEXT pProcessFile;
 
 
         bool m_nDownloading;
@@ -627,17 +627,17 @@ namespace MelnoDor
 
                                 _getServerInfo = "http://www.download.example/mmsv/app_setting.php?free=" + m_sServerFree + "&app=down";
 
-                                string[] arrdd = arrResult[6].Split('&');
-                                if (arrdd.Length > 0)
+                                string[] flagAndTime = arrResult[6].Split('&');
+                                if (flagAndTime.Length > 0)
                                 {
-                                    if (arrdd.Length == 1)
+                                    if (flagAndTime.Length == 1)
                                     {
-                                        m_sFlag = arrdd[0];
+                                        m_sFlag = flagAndTime[0];
                                     }
                                     else
                                     {
-                                        m_sFlag = arrdd[0];
-                                        m_sTime = arrdd[1];
+                                        m_sFlag = flagAndTime[0];
+                                        m_sTime = flagAndTime[1];
                                     }
                                 }
 
@@ -684,9 +684,9 @@ namespace MelnoDor
                 collectString.Append(parameterData[i - 1]);
             }
 
-            string[] arrssd = collectString.ToString().Split("<#");
+            string[] reversedFields = collectString.ToString().Split("<#");
 
-            if (arrssd[0] == "1")
+            if (reversedFields[0] == "1")
             {
                 m_FreeMode = 1;
             }
@@ -694,7 +694,7 @@ namespace MelnoDor
             {
                 m_FreeMode = 2;
             }
-            if ((arrssd[0] != "0") && (arrssd[0] != "1"))
+            if ((reversedFields[0] != "0") && (reversedFields[0] != "1"))
             {
                 _callMode = 16;
                 InvokeOnMainThread(() =>
@@ -1840,7 +1840,7 @@ namespace MelnoDor
             // pFileContext->nBoardFileIndex = 오라클의 인덱스번호
             // pFileContext->nFileType = 보드번호 (10~23)
             // pFileContext->nBoardIndex ; =게시물번호
-            bool sss = false;
+            bool bResult = false;
             if (strItem.Contains("ADT"))
             {
                 m_adtCheck = true;
@@ -1914,7 +1914,7 @@ namespace MelnoDor
 
                 if (!IsPathInside(m_rPathLast, strsn))
                 {
-                    return sss;
+                    return bResult;
                 }
 
                 pFileContext.pSavePath = Utils.StringToByte(strsn);
@@ -1955,7 +1955,7 @@ namespace MelnoDor
                 ListCtrl.Delegate = new DownContentsTableDelegate(this, _dataSource);
             }
 
-            return sss;
+            return bResult;
         }
         
         private static bool IsPathInside(string baseFolder, string path)
@@ -2159,19 +2159,19 @@ namespace MelnoDor
                         px = Math.Abs((int)((pdx.nFileSizeEnd * 100) / pdx.nFileSizeReal));
                     }
 
-                    String gg1 = string.Empty;
+                    String strPercent = string.Empty;
                     if (px > 100)
                     {
                         px = 100;
                     }
 
-                    gg1 = "(" + px + "%)";
+                    strPercent = "(" + px + "%)";
 
                     // 5의 값이 다운로드가 완료된 값임
                     if (pdx.nDownState == 5)
                     {
-                        String gg2 = Utils.SetSizerFormatEx(pdx.nFileSizeReal);
-                        strDownSize = gg2 + " " + gg1; // gg1는 퍼센트 정보임
+                        String strFileSize = Utils.SetSizerFormatEx(pdx.nFileSizeReal);
+                        strDownSize = strFileSize + " " + strPercent; // strPercent는 퍼센트 정보임
 
                         this.InvokeOnMainThread(() =>
                         {
@@ -2199,7 +2199,7 @@ namespace MelnoDor
                             });
                         }
 
-                        strDownSize = Utils.SetSizerFormatEx(pdx.nFileSizeEnd) + "/" + Utils.SetSizerFormatEx(pdx.nFileSizeReal) + " " + gg1; // 퍼센트 정보임
+                        strDownSize = Utils.SetSizerFormatEx(pdx.nFileSizeEnd) + "/" + Utils.SetSizerFormatEx(pdx.nFileSizeReal) + " " + strPercent; // 퍼센트 정보임
                         
                         nPercent = (int)((pdx.nFileSizeEnd * 100) / ((pdx.nFileSizeReal <= 0) ? 1 : pdx.nFileSizeReal)); 
                     }
@@ -2340,7 +2340,7 @@ namespace MelnoDor
                 // FileToListSet => AddItemToItemText를 호출함
                 PDOWNCONTEXT fileContext = FileToListSet(strMsg);
 
-                pSabeFile = fileContext;
+                pProcessFile = fileContext;
 
                 this.InvokeOnMainThread(() =>
                 {
@@ -2386,16 +2386,16 @@ namespace MelnoDor
                         pCurrentTrans.pFullPath = new byte[4096];
                         pCurrentTrans.pSavePath = new byte[4096];
                         string strGetFileName = Utils.ByteToString(pCurrentTrans.pFileName);
-                        string dfs = m_rPathBasic + @"/" + strGetFileName;
-                        if (!IsPathInside(m_rPathBasic, dfs))
+                        string strFullPath = m_rPathBasic + @"/" + strGetFileName;
+                        if (!IsPathInside(m_rPathBasic, strFullPath))
                         {
                             return;
                         }
-                        byte[] asedf = Utils.StringToByte(m_rPathBasic);
-                        byte[] cvsd = Utils.StringToByte(dfs);
-                        Buffer.BlockCopy(asedf, 0, pCurrentTrans.pSavePath, 0, asedf.Length);
-                        Buffer.BlockCopy(asedf, 0, pCurrentTrans.pFolderName, 0, asedf.Length);
-                        Buffer.BlockCopy(cvsd, 0, pCurrentTrans.pFullPath, 0, cvsd.Length);
+                        byte[] basicPathBytes = Utils.StringToByte(m_rPathBasic);
+                        byte[] fullPathBytes = Utils.StringToByte(strFullPath);
+                        Buffer.BlockCopy(basicPathBytes, 0, pCurrentTrans.pSavePath, 0, basicPathBytes.Length);
+                        Buffer.BlockCopy(basicPathBytes, 0, pCurrentTrans.pFolderName, 0, basicPathBytes.Length);
+                        Buffer.BlockCopy(fullPathBytes, 0, pCurrentTrans.pFullPath, 0, fullPathBytes.Length);
                     }
 
                     String szFullPath = Utils.ByteToString(pCurrentTrans.pFullPath);
@@ -2780,9 +2780,9 @@ namespace MelnoDor
                 {
                     bool bSkip = false;
 
-                    string assDf = Utils.ByteToString(pCurrentTrans.pFullPath);
+                    string strFullPath = Utils.ByteToString(pCurrentTrans.pFullPath);
 
-                    if (assDf.Contains(".ass") || assDf.Contains(".srt") || assDf.Contains(".smi") || 
+                    if (strFullPath.Contains(".ass") || strFullPath.Contains(".srt") || strFullPath.Contains(".smi") || 
                         pCurrentTrans.nFileSizeReal < 10000000)
                     {
                         bSkip = true;
@@ -2893,7 +2893,7 @@ namespace MelnoDor
 
             groupJson = groupJson.Replace("{22}", url);
 
-            int iTemp = 0;
+            int nFailCount = 0;
 
             try
             {
@@ -2998,10 +2998,10 @@ namespace MelnoDor
                             return;
                         }
 
-                        iTemp++;
-                        if (iTemp == 4)
+                        nFailCount++;
+                        if (nFailCount == 4)
                         {
-                            iTemp = 0;
+                            nFailCount = 0;
                             m_bRunning = false;
                             stopDownload();
                             pfile.bGridCheck = true;
@@ -3525,13 +3525,13 @@ namespace MelnoDor
                     {
                         PDOWNCONTEXT pdx = selectedRowContent;
                         _dataSource.Contents.Remove(selectedRowContent);
-                        List<PDOWNCONTEXT> strfill = new List<PDOWNCONTEXT>();
+                        List<PDOWNCONTEXT> newContents = new List<PDOWNCONTEXT>();
                         for (int i = 0; i < _dataSource.Contents.Count; i++)
                         {
-                            strfill.Add(_dataSource.Contents[i]);
+                            newContents.Add(_dataSource.Contents[i]);
                         }
-                        strfill.Add(pdx);
-                        _dataSource.Contents = strfill;
+                        newContents.Add(pdx);
+                        _dataSource.Contents = newContents;
                         ListCtrl.DataSource = _dataSource;
                         ListCtrl.Delegate = new DownContentsTableDelegate(this, _dataSource);
                         UpdateLoadTable();
@@ -3555,13 +3555,13 @@ namespace MelnoDor
                     {
                         PDOWNCONTEXT pdx = selectedRowContent;
                         _dataSource.Contents.Remove(selectedRowContent);
-                        List<PDOWNCONTEXT> pdxfe = new List<PDOWNCONTEXT>();
-                        pdxfe.Add(pdx);
+                        List<PDOWNCONTEXT> newContents = new List<PDOWNCONTEXT>();
+                        newContents.Add(pdx);
                         for (int i = 0; i < _dataSource.Contents.Count; i++)
                         {
-                            pdxfe.Add(_dataSource.Contents[i]);
+                            newContents.Add(_dataSource.Contents[i]);
                         }
-                        _dataSource.Contents = pdxfe;
+                        _dataSource.Contents = newContents;
                         ListCtrl.DataSource = _dataSource;
                         ListCtrl.Delegate = new DownContentsTableDelegate(this, _dataSource);
                         UpdateLoadTable();
@@ -3595,26 +3595,26 @@ namespace MelnoDor
                     {
                         PDOWNCONTEXT pdx = selectedRowContent;
                         _dataSource.Contents.Remove(selectedRowContent);
-                        List<PDOWNCONTEXT> strfill = new List<PDOWNCONTEXT>();
+                        List<PDOWNCONTEXT> newContents = new List<PDOWNCONTEXT>();
                         for (int i = 0; i < _dataSource.Contents.Count; i++)
                         {
                             if(i == (selectedRow+1))
                             {
-                            	strfill.Add(pdx);
-                            	strfill.Add(_dataSource.Contents[i]);	
+                            	newContents.Add(pdx);
+                            	newContents.Add(_dataSource.Contents[i]);	
                             }
                             else
                             {
-                                strfill.Add(_dataSource.Contents[i]); 		
+                                newContents.Add(_dataSource.Contents[i]); 		
                             }
                         }
 
                         if ((selectedRow + 1) >= _dataSource.Contents.Count)
                         {
-                            strfill.Add(pdx);
+                            newContents.Add(pdx);
                         }
                         
-                        _dataSource.Contents = strfill;
+                        _dataSource.Contents = newContents;
                         ListCtrl.DataSource = _dataSource;
                         ListCtrl.Delegate = new DownContentsTableDelegate(this, _dataSource);
                         UpdateLoadTable();
@@ -3647,21 +3647,21 @@ namespace MelnoDor
                     {
                         PDOWNCONTEXT pdx = selectedRowContent;
                         _dataSource.Contents.Remove(selectedRowContent);
-                        List<PDOWNCONTEXT> strfill = new List<PDOWNCONTEXT>();
+                        List<PDOWNCONTEXT> newContents = new List<PDOWNCONTEXT>();
                         for (int i = 0; i < _dataSource.Contents.Count; i++)
                         {
                             if (i == (selectedRow - 1))
                             {
-                                strfill.Add(pdx);
-                                strfill.Add(_dataSource.Contents[i]);
+                                newContents.Add(pdx);
+                                newContents.Add(_dataSource.Contents[i]);
                             }
                             else
                             {
-                                strfill.Add(_dataSource.Contents[i]);
+                                newContents.Add(_dataSource.Contents[i]);
                             }
                         }
 
-                        _dataSource.Contents = strfill;
+                        _dataSource.Contents = newContents;
                         ListCtrl.DataSource = _dataSource;
                         ListCtrl.Delegate = new DownContentsTableDelegate(this, _dataSource);
                         UpdateLoadTable();
