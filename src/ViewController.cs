@@ -710,7 +710,7 @@ namespace MelnoDor
 
             int foundIndex = m_FileListArray.FindIndex(delegate (string x)
             {
-                return (x.ToString() == parameterData);
+                return x == parameterData;
             });
                 
             if (foundIndex == -1)
@@ -1978,13 +1978,10 @@ namespace MelnoDor
             pFile.nBoardFileIndex = 111111111;
 
             pFile.pFileName = Utils.StringToByte("징비록.E11.150321.HDTV.H264.720p-WITH.mp4");
-            String str1 = Utils.ByteToString(pFile.pFileName);
             pFile.nDownCurrentSpeed = 0;
             pFile.nDownState = 0;
 
 
-            CProgressBar pBar = new CProgressBar();
-            pBar.DoubleValue = 70;
 
             this.InvokeOnMainThread(delegate ()
             {
@@ -2133,9 +2130,8 @@ namespace MelnoDor
 
                 this.InvokeOnMainThread(() =>
                 {
-                    StaticProgressBar.DoubleValue = nPercent / 1;
-                    int nper = nPercent / 1;
-                    StaticAllPercent.StringValue = nper + "%";
+                    StaticProgressBar.DoubleValue = nPercent;
+                    StaticAllPercent.StringValue = nPercent + "%";
                 });
             }
 
@@ -2217,17 +2213,16 @@ namespace MelnoDor
                         {
                             if (pdx.nDownState == 1)//다운로드중일땐 속도표기를 위해 별도로 처리
                             {
-                                pdx.cProgressBar.SetProgressValue(nPercent/1);
+                                pdx.cProgressBar.SetProgressValue(nPercent);
                                 pdx.cProgressBar.SetProgressTextInfo(strDownSize);
                                 pdx.nDownSpeedInfo = StaticPercent.StringValue; //속도표기정보갱신
                                 _dataSource.SetContents(pdx);
                                 ListCtrl.DataSource = _dataSource;
                                 ListCtrl.Delegate = new DownContentsTableDelegate(this, _dataSource);
 
-                                int index = i;
-                                if (_dataSource.Contents[index].nDownState == 1)
+                                if (_dataSource.Contents[i].nDownState == 1)
                                 {
-                                    NSIndexSet indexSet = new NSIndexSet(index);
+                                    NSIndexSet indexSet = new NSIndexSet(i);
                                     NSIndexSet columnSet = new NSIndexSet(2);
                                     ListCtrl.ReloadData(indexSet, columnSet);
                                 }
@@ -2239,10 +2234,9 @@ namespace MelnoDor
                                 ListCtrl.DataSource = _dataSource;
                                 ListCtrl.Delegate = new DownContentsTableDelegate(this, _dataSource);
 
-                                int index = i;
-                                if (_dataSource.Contents[index].nDownState == 1)
+                                if (_dataSource.Contents[i].nDownState == 1)
                                 {
-                                    NSIndexSet indexSet = new NSIndexSet(index);
+                                    NSIndexSet indexSet = new NSIndexSet(i);
                                     NSIndexSet columnSet = new NSIndexSet(2);
                                     ListCtrl.ReloadData(indexSet, columnSet);
                                 }
@@ -2402,7 +2396,7 @@ namespace MelnoDor
 
                     pCurrentTrans.pFolderName = new byte[4096];
 
-                    Buffer.BlockCopy(pCurrentTrans.pSavePath, 0, pCurrentTrans.pFolderName, 0, (int)pCurrentTrans.pSavePath.Length);
+                    Buffer.BlockCopy(pCurrentTrans.pSavePath, 0, pCurrentTrans.pFolderName, 0, pCurrentTrans.pSavePath.Length);
 
                     this.InvokeOnMainThread(() =>
                     {
@@ -3167,7 +3161,7 @@ namespace MelnoDor
                             if (watch.ElapsedMilliseconds >= 1000 || nHeld >= pfile.nFileSizeReal)
                             {
                                 // 초당 속도, 받은 크기
-                                m_nFTPDownRecvSize = (ulong)((nHeld - pfile.nFileSizeEnd) * 1000 / (ulong)Math.Max(1, watch.ElapsedMilliseconds));
+                                m_nFTPDownRecvSize = (nHeld - pfile.nFileSizeEnd) * 1000 / (ulong)Math.Max(1, watch.ElapsedMilliseconds);
                                 watch.Restart();
                                 pfile.nFTPSizeEnd = pfile.nFileSizeEnd;
                                 pfile.nFileSizeEnd = nHeld;
@@ -3507,7 +3501,7 @@ namespace MelnoDor
                 nint selectedRow = ListCtrl.SelectedRow;
                 if (selectedRow != -1)
                 {
-                    StaticPathLabel.StringValue = Utils.ByteToString((_dataSource.Contents[(int)selectedRow]).pFullPath);
+                    StaticPathLabel.StringValue = Utils.ByteToString(_dataSource.Contents[(int)selectedRow].pFullPath);
                 }
             }
         }
@@ -3523,19 +3517,18 @@ namespace MelnoDor
                 {
                     if ((selectedRowContent.nDownState == 20) || (selectedRowContent.nDownState == 0) || (selectedRowContent.nDownState == 2))
                     {
-                        PDOWNCONTEXT pdx = selectedRowContent;
                         _dataSource.Contents.Remove(selectedRowContent);
                         List<PDOWNCONTEXT> newContents = new List<PDOWNCONTEXT>();
                         for (int i = 0; i < _dataSource.Contents.Count; i++)
                         {
                             newContents.Add(_dataSource.Contents[i]);
                         }
-                        newContents.Add(pdx);
+                        newContents.Add(selectedRowContent);
                         _dataSource.Contents = newContents;
                         ListCtrl.DataSource = _dataSource;
                         ListCtrl.Delegate = new DownContentsTableDelegate(this, _dataSource);
                         UpdateLoadTable();
-                        ListCtrl.SelectRow((_dataSource.Contents.Count - 1), false);
+                        ListCtrl.SelectRow(_dataSource.Contents.Count - 1, false);
                     }
                 }
             }
@@ -3553,10 +3546,9 @@ namespace MelnoDor
                 {
                     if ((selectedRowContent.nDownState == 20) || (selectedRowContent.nDownState == 0) || (selectedRowContent.nDownState == 2))
                     {
-                        PDOWNCONTEXT pdx = selectedRowContent;
                         _dataSource.Contents.Remove(selectedRowContent);
                         List<PDOWNCONTEXT> newContents = new List<PDOWNCONTEXT>();
-                        newContents.Add(pdx);
+                        newContents.Add(selectedRowContent);
                         for (int i = 0; i < _dataSource.Contents.Count; i++)
                         {
                             newContents.Add(_dataSource.Contents[i]);
@@ -3593,14 +3585,13 @@ namespace MelnoDor
                 {
                     if ((selectedRowContent.nDownState == 20) || (selectedRowContent.nDownState == 0) || (selectedRowContent.nDownState == 2))
                     {
-                        PDOWNCONTEXT pdx = selectedRowContent;
                         _dataSource.Contents.Remove(selectedRowContent);
                         List<PDOWNCONTEXT> newContents = new List<PDOWNCONTEXT>();
                         for (int i = 0; i < _dataSource.Contents.Count; i++)
                         {
                             if(i == (selectedRow+1))
                             {
-                            	newContents.Add(pdx);
+                            	newContents.Add(selectedRowContent);
                             	newContents.Add(_dataSource.Contents[i]);	
                             }
                             else
@@ -3611,14 +3602,14 @@ namespace MelnoDor
 
                         if ((selectedRow + 1) >= _dataSource.Contents.Count)
                         {
-                            newContents.Add(pdx);
+                            newContents.Add(selectedRowContent);
                         }
                         
                         _dataSource.Contents = newContents;
                         ListCtrl.DataSource = _dataSource;
                         ListCtrl.Delegate = new DownContentsTableDelegate(this, _dataSource);
                         UpdateLoadTable();
-                        ListCtrl.SelectRow((int)selectedRow + 1, false);
+                        ListCtrl.SelectRow(selectedRow + 1, false);
                     }
                 }
             }
@@ -3645,14 +3636,13 @@ namespace MelnoDor
                 {
                     if ((selectedRowContent.nDownState == 20) || (selectedRowContent.nDownState == 0) || (selectedRowContent.nDownState == 2))
                     {
-                        PDOWNCONTEXT pdx = selectedRowContent;
                         _dataSource.Contents.Remove(selectedRowContent);
                         List<PDOWNCONTEXT> newContents = new List<PDOWNCONTEXT>();
                         for (int i = 0; i < _dataSource.Contents.Count; i++)
                         {
                             if (i == (selectedRow - 1))
                             {
-                                newContents.Add(pdx);
+                                newContents.Add(selectedRowContent);
                                 newContents.Add(_dataSource.Contents[i]);
                             }
                             else
@@ -3665,7 +3655,7 @@ namespace MelnoDor
                         ListCtrl.DataSource = _dataSource;
                         ListCtrl.Delegate = new DownContentsTableDelegate(this, _dataSource);
                         UpdateLoadTable();
-                        ListCtrl.SelectRow((int)selectedRow-1, false);
+                        ListCtrl.SelectRow(selectedRow - 1, false);
                     }
                 }
             }
